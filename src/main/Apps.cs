@@ -82,7 +82,7 @@ namespace fileEx
 		public void SaveApps()
 		{
 			FileInfo fi = new FileInfo(Assembly.GetExecutingAssembly().Location);
-			string saveDir = fi.DirectoryName + @"\Apps.txt";
+			string saveDir = Path.Combine(fi.DirectoryName,"Apps.txt");
 			
 			// ストリームを開く
 			using(FileStream fs

@@ -604,7 +604,7 @@ namespace fileEx
 		// リストビューデータのリフレッシュ
 		public void Refresh()
 		{
-			view.Dispose();
+			me.Controls.Remove(view);
 			view = new ListView();
 			ListViewItemSort();
 			dir.Clear();
@@ -631,15 +631,15 @@ namespace fileEx
 		// プログラムを起動するstringを返す
 		public string RunSTR()
 		{
-			string item = "\"" + dir.DirPath + "\\" + view.SelectedItems[0].Text
-						+ view.SelectedItems[0].SubItems[1].Text + "\"";
+			string item = "\"" + Path.Combine(dir.DirPath,view.SelectedItems[0].Text
+						+ view.SelectedItems[0].SubItems[1].Text) + "\"";
 
 			// 複数選ばれている可能性を考えて
 			// デフォルトを初回に設定しておく
 			for(int i = 1;i < view.SelectedItems.Count; i++)
 			{
-				item += " \"" + dir.DirPath + "\\"+ view.SelectedItems[i].Text
-							 + view.SelectedItems[i].SubItems[1].Text + "\"";
+				item += " \"" + Path.Combine(dir.DirPath,view.SelectedItems[i].Text
+							 + view.SelectedItems[i].SubItems[1].Text) + "\"";
 			}
 			return item;
 		}
@@ -813,7 +813,7 @@ namespace fileEx
 					// アプリケーション指定無しで実行するチェックマークが有る場合
 					if(m.AppChecked)
 					{
-						RunApp((string)deta);
+						RunApp(selectedPage.RunSTR());
 						break;
 					}
 					// アプリケーションを指定した状態で開く時にアプリケーションが無い場合
@@ -856,8 +856,8 @@ namespace fileEx
 					// 選択されているノードを削除する
 				case 6:
 					tc.SelectedTab = selectedPage.PageObj;
-					tc.SelectedTab.Dispose();
 					pages.Remove(selectedPage);
+					tc.SelectedTab.Dispose();
 					break;
 					// システム外からタグを選択する
 				case 7:
