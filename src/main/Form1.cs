@@ -604,6 +604,7 @@ namespace fileEx
 		// リストビューデータのリフレッシュ
 		public void Refresh()
 		{
+			// Mono ではメニューを閉じた後に古いビューへマウスの通知が来るので破棄せずに外す
 			me.Controls.Remove(view);
 			view = new ListView();
 			ListViewItemSort();
