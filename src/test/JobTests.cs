@@ -118,12 +118,18 @@ namespace fileEx.Tests
 			return output;
 		}
 
-		private static string[] WaitLines(string file)
+		// 起動したプロセスを待つ(10秒まで)
+		private static void WaitFor(Func<bool> done)
 		{
-			for(int i = 0;i < 100 && !File.Exists(file);i++)
+			for(int i = 0;i < 100 && !done();i++)
 			{
 				Thread.Sleep(100);
 			}
+		}
+
+		private static string[] WaitLines(string file)
+		{
+			WaitFor(() => File.Exists(file));
 			return File.ReadAllLines(file);
 		}
 
@@ -147,10 +153,7 @@ namespace fileEx.Tests
 			try
 			{
 				act();
-				for(int i = 0;i < 100 && !File.ReadAllText(file).Contains(until);i++)
-				{
-					Thread.Sleep(100);
-				}
+				WaitFor(() => File.ReadAllText(file).Contains(until));
 			}
 			finally
 			{
