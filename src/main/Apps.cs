@@ -66,7 +66,9 @@ namespace fileEx
 		// アプリファイルを読み込む
 		public void LoadApp()
 		{
-			using(FileStream fs = new FileStream("Apps.txt",FileMode.OpenOrCreate))
+			// 保存先と同じ実行ファイルのフォルダから読む
+			FileInfo fi = new FileInfo(Assembly.GetExecutingAssembly().Location);
+			using(FileStream fs = new FileStream(Path.Combine(fi.DirectoryName,"Apps.txt"),FileMode.OpenOrCreate))
 			{
 				// 読み込む
 				StreamReader sr = new StreamReader(fs);

@@ -180,7 +180,7 @@ namespace fileEx
 		// お気に入りの名前
 		public string Name(int index)
 		{
-			return Path.GetFileNameWithoutExtension((string)mark[index]);
+			return Path.GetFileName((string)mark[index]);
 		}
 		// パス
 		public string MarkPath(int index)
@@ -370,8 +370,8 @@ namespace fileEx
 		// 自由ノードデータの削除
 		private void TVDelFolder(object sender,System.EventArgs e)
 		{
-			// rootが指定されていた場合おしまい
-			if(tv.SelectedNode.Text == markName)
+			// ノードが選択されていないかrootが指定されていた場合おしまい
+			if(tv.SelectedNode == null || tv.SelectedNode.Text == markName)
 			{
 				return;
 			}
@@ -379,7 +379,7 @@ namespace fileEx
 
 			for(int i = 0;i < mark.Count;i++)
 			{
-				if(node.Text ==	Path.GetFileNameWithoutExtension((string)mark[i]))
+				if(node.Text ==	Path.GetFileName((string)mark[i]))
 				{
 					// データを抹消してファイルに保存する
 					mark.RemoveAt(i);
@@ -421,7 +421,7 @@ namespace fileEx
 				{
 					string str = sr.ReadLine();
 					tv.Nodes[0].Nodes.Add(
-						new TreeNode(Path.GetFileNameWithoutExtension(str),2,2));
+						new TreeNode(Path.GetFileName(str),2,2));
 					mark.Add(str);
 				}
 			}
@@ -769,6 +769,12 @@ namespace fileEx
 		// TabPage選択が変わった時のイベント
 		private void tc_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
+			// タブが無くなった場合は選択されたページも無い
+			if(((TabControl)sender).SelectedTab == null)
+			{
+				selectedPage = null;
+				return;
+			}
 			selectedTab = ((TabControl)sender).SelectedTab.Text;
 
 			// 選択されたTabPageを探索して格納
@@ -797,12 +803,20 @@ namespace fileEx
 		// 情報を格納したファイルを起動する
 		private void RunApp(string file)
 		{
-			// セットされたプロセスを作成してから起動する
-			Process p = new Process();
+			// 引用符で囲まれた各ファイルを1つずつ起動する
+			foreach(string f in file.Split('"'))
+			{
+				if(f.Trim() == "")
+				{
+					continue;
+				}
+				// セットされたプロセスを作成してから起動する
+				Process p = new Process();
 
-			p.StartInfo.FileName = file;		// 実行するスクリプト(各関連付けしたプログラムを実行)
+				p.StartInfo.FileName = f;		// 実行するスクリプト(各関連付けしたプログラムを実行)
 
-			p.Start();				// 非同期 
+				p.Start();				// 非同期 
+			}
 		}
 		// 各プロック仕分け
 		public void PrjProck(int msg,object deta,string appName)
@@ -811,6 +825,11 @@ namespace fileEx
 			{
 					// 実行する
 				case 1:
+					// ファイルが選択されていない場合は何もしない
+					if(selectedPage.ListObj.SelectedItems.Count == 0)
+					{
+						break;
+					}
 					// アプリケーション指定無しで実行するチェックマークが有る場合
 					if(m.AppChecked)
 					{
@@ -848,6 +867,11 @@ namespace fileEx
 					break;
 					// アプリケーション指定の場合
 				case 4:
+					// ファイルが選択されていない場合は何もしない
+					if(selectedPage.ListObj.SelectedItems.Count == 0)
+					{
+						break;
+					}
 					RunApp(apps[appName],selectedPage.RunSTR());
 					break;
 					// 現在選択されているタブの名前をツリーに表示する
@@ -859,6 +883,8 @@ namespace fileEx
 					tc.SelectedTab = selectedPage.PageObj;
 					pages.Remove(selectedPage);
 					tc.SelectedTab.Dispose();
+					// Mono は先頭のタブを削除しても選択の変更を通知しないので選び直す
+					tc_SelectedIndexChanged(tc,null);
 					break;
 					// システム外からタグを選択する
 				case 7:
@@ -881,6 +907,11 @@ namespace fileEx
 					break;
 					// 新しくWINDOWSエクスプローラにて該当するフォルダを開く
 				case 10:
+					// ページが無い場合は開かない
+					if(selectedPage == null)
+					{
+						break;
+					}
 					Process.Start("explorer.exe",selectedPage.FolderPath);
 					break;
 			}

@@ -193,6 +193,9 @@ namespace fileEx.Tests
 			Assert.Empty(TabNames());
 			Assert.Equal("お気に入り", Tree.Nodes[0].Text);
 			Assert.Empty(NodeNames());
+
+			// ページが無ければフォルダを開くメニューは何もしない
+			Tabs.ContextMenu.MenuItems[6].PerformClick();
 		}
 
 		[Fact]
@@ -238,8 +241,8 @@ namespace fileEx.Tests
 		[Fact]
 		public void RemoveFavouriteDropsItsNodeTabAndLineButNeverTheRoot()
 		{
-			string docs = Folder("docs"), music = Folder("music");
-			Project prj = Start(docs, music);
+			string music = Folder("music.old"), docs = Folder("docs");
+			Project prj = Start(music, docs);
 			MenuItem remove = Tabs.ContextMenu.MenuItems[4];
 
 			Tree.SelectedNode = Tree.Nodes[0];
@@ -247,15 +250,29 @@ namespace fileEx.Tests
 			Assert.Equal("お気に入り", Tree.Nodes[0].Text);
 			Assert.Equal(2, Tabs.TabCount);
 
-			Tree.SelectedNode = Tree.Nodes[0].Nodes[1];
+			// 名前に点のあるフォルダも同じ名前で消える
+			Tree.SelectedNode = Tree.Nodes[0].Nodes[0];
 			remove.PerformClick();
 			Assert.Equal(new[] { "docs" }, NodeNames());
 			Assert.Equal(new[] { "docs" }, TabNames());
 			Assert.Equal(docs + "\r\n", File.ReadAllText("Folders.txt", ShiftJis));
 
+			// 残ったタブが選択されたページになる
+			File.WriteAllText(Path.Combine(docs, "new.txt"), "");
+			prj[0].PageObj.ContextMenu.MenuItems[4].PerformClick();
+			Assert.Equal(new[] { "new" }, Texts(prj[0].ListObj));
+
+			// 最後のフォルダも消せる
+			Tree.SelectedNode = Tree.Nodes[0].Nodes[0];
+			remove.PerformClick();
+			Assert.Empty(TabNames());
+			Assert.Equal("", File.ReadAllText("Folders.txt", ShiftJis));
+			// 選択されたノードが無ければ何もしない
+			remove.PerformClick();
+
 			// 削除したフォルダはまた追加できる
 			Assert.Equal(0, PressingOK(() => prj.PrjProck(2, music, null)));
-			Assert.Equal(new[] { "docs", "music" }, TabNames());
+			Assert.Equal(new[] { "music.old" }, TabNames());
 		}
 
 		[Fact]
@@ -268,8 +285,7 @@ namespace fileEx.Tests
 			Assert.Equal(new object[] { "viewer" }, Field<ComboBox>("appList").Items.Cast<object>());
 			Assert.Equal(new[] { "viewer" }, prj[0].PageObj.ContextMenu.MenuItems[1].MenuItems.Cast<MenuItem>().Select(m => m.Text));
 
-			// 次の起動はプログラムのフォルダから
-			Directory.SetCurrentDirectory(exeDir);
+			// 次の起動が別のフォルダからでもプログラムの横から読む
 			Assert.Equal(viewer, new Apps()["viewer"]);
 		}
 
@@ -290,6 +306,10 @@ namespace fileEx.Tests
 			Field<ComboBox>("appList").SelectedIndex = 0;
 			prj.PrjProck(1, prj[0].RunSTR(), null);
 			Assert.Equal(new[] { Path.Combine(docs, "a.txt"), Path.Combine(docs, "b.md") }, WaitLines(args).OrderBy(l => l));
+
+			// ファイルが選択されていなければ何も起動しない
+			prj[0].ListObj.SelectedItems.Clear();
+			prj[0].PageObj.ContextMenu.MenuItems[0].PerformClick();
 		}
 
 		[Fact]
@@ -298,10 +318,35 @@ namespace fileEx.Tests
 			string docs = Folder("docs", "a.txt", "b.md");
 			Project prj = Start(docs);
 			string args = RegisterRecorder(prj);
+			MenuItem app = prj[0].PageObj.ContextMenu.MenuItems[1].MenuItems[0];
+			app.PerformClick();
 			prj[0].ListObj.Items.Cast<ListViewItem>().First(i => i.Text == "b").Selected = true;
 
-			prj[0].PageObj.ContextMenu.MenuItems[1].MenuItems[0].PerformClick();
+			app.PerformClick();
 			Assert.Equal(new[] { Path.Combine(docs, "b.md") }, WaitLines(args));
+		}
+
+		[Fact]
+		public void RunSelectedFilesWithTheirAssociatedPrograms()
+		{
+			// 各スクリプトは起動されると自分の名前に .ran を付けたファイルを作る
+			string bin = Folder("bin");
+			foreach(string name in new[] { "a.sh", "b.sh" })
+			{
+				File.WriteAllText(Path.Combine(bin, name), "#!/bin/sh\ntouch \"$0.ran\"\n");
+				Process.Start("chmod", "+x " + Path.Combine(bin, name)).WaitForExit();
+			}
+			Project prj = Start(bin);
+			foreach(ListViewItem item in prj[0].ListObj.Items)
+			{
+				item.Selected = true;
+			}
+
+			prj[0].PageObj.ContextMenu.MenuItems[2].PerformClick();
+			prj[0].PageObj.ContextMenu.MenuItems[0].PerformClick();
+			string[] ran = { Path.Combine(bin, "a.sh.ran"), Path.Combine(bin, "b.sh.ran") };
+			WaitFor(() => ran.All(File.Exists));
+			Assert.True(ran.All(File.Exists));
 		}
 
 		[Fact]
