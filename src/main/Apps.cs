@@ -75,7 +75,7 @@ namespace fileEx
 
 				while(sr.Peek() > -1)
 				{
-					appPath.Add((string)sr.ReadLine());
+					appPath.Add(sr.ReadLine());
 				}
 			}
 		}

@@ -976,7 +976,7 @@ namespace fileEx
 			if(this.Name(ex) == -1)
 			{
 				// APIで指定したファイルに関連付けされているアイコンの取得
-				IntPtr hInst = (IntPtr)Marshal.GetHINSTANCE(Assembly.GetExecutingAssembly().GetModules()[0]);
+				IntPtr hInst = Marshal.GetHINSTANCE(Assembly.GetExecutingAssembly().GetModules()[0]);
 				int icnNullNum = 0;
 				IntPtr hIcon = ExtractAssociatedIcon(hInst,FileName,ref icnNullNum);
 				Icon ic = Icon.FromHandle(hIcon);
